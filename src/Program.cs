@@ -16,7 +16,7 @@ namespace CacheCowCrashRepro
                 var serializer = new MessageContentHttpMessageSerializer();
                 HttpClient client = new TestCacheStore().CreateClient();
 
-                var request = new HttpRequestMessage(HttpMethod.Get, new Uri("https://google.com"));
+                var request = new HttpRequestMessage(HttpMethod.Get, new Uri(args.Length > 0 ? args[0] : "https://google.com"));
                 var response = await client.SendAsync(request);
 
                 Console.WriteLine(response);
