@@ -13,7 +13,6 @@ namespace CacheCowCrashRepro
         {
             try
             {
-                var serializer = new MessageContentHttpMessageSerializer();
                 HttpClient client = new TestCacheStore().CreateClient();
 
                 var request = new HttpRequestMessage(HttpMethod.Get, new Uri(args.Length > 0 ? args[0] : "https://google.com"));
